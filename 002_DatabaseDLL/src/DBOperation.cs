@@ -67,7 +67,7 @@ namespace DatabaseDLL
         public bool UpdateTransaction(List<string> strs)
         {
 
-            bool flag = true;
+            bool flag = false;
             Connection conn = CreateConnAndGetValidConn();
             if (conn == null)
             { Console.WriteLine("请检查网络！等待网络修复超时"); }

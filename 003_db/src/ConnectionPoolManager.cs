@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MySql.Data;
-using System.Runtime.Remoting.Contexts;
 
 namespace db
 {

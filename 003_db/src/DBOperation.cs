@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using MySql.Data.MySqlClient;
 using System.Data.Common;
-using System.Runtime.Remoting.Contexts;
 
 namespace db
 {
@@ -148,9 +147,7 @@ namespace db
         /// <returns>执行是否成功</returns>
         public Boolean UpdateTransaction(List<string> strs)
         {
-            // This starts as true, so when no connection can be obtained the method reports
-            // success without running anything.
-            Boolean result = true; 
+            Boolean result = false; 
             lock (this.objLock) {
                 Connection conn = CreateConnAndGetValidConn();//获取连接
 
