@@ -270,6 +270,24 @@ namespace BroadcastModule
         }
 
         /// <summary>
+        /// 临时字符串显示，一个窗口
+        /// </summary>
+        /// <param name="winID"></param>
+        /// <param name="str"></param>
+        /// <param name="time">停留时间</param>
+        /// <returns>屏显是否应答成功</returns>
+        private unsafe bool DispString(int winID, string str, int time)
+        {
+            // The driver reads the text up to its first zero byte. The show arguments are those
+            // DownloadString stores plain text with, time is the stay time, and it is shown once.
+            byte[] bytes = Encoding.Default.GetBytes(str + "\0");
+            fixed (byte* ptr = bytes)
+            {
+                return DUCP_HOST_TWIN_DisText(winID, ptr, 21, 1, 2, time, 21, 1, 3, 255, 0, 1) == 1;
+            }
+        }
+
+        /// <summary>
         /// 下载字符串
         /// </summary>
         /// <param name="winID"></param>
@@ -457,8 +475,7 @@ namespace BroadcastModule
         public void VolumeControl(int offset, out int vol)
         {
             // Unlike the single-argument overload, the offset version has no 0-50 clamp, and the
-            // stored volume can drift outside that range. Also, the absolute overload never
-            // updates the stored volume, so offsets still count from the old value.
+            // stored volume can drift outside that range.
             volume += offset;
             DUCP_HOST_SYS_SetVol(volume);
             vol = volume;
@@ -470,8 +487,10 @@ namespace BroadcastModule
         /// <param name="vol">音量范围0~50</param>
         public void VolumeControl(int vol)
         {
-            // The value is clamped to 0-50. For example, 70 becomes 50 and -5 becomes 0.
-            DUCP_HOST_SYS_SetVol(vol >= 0 ? (vol <= 50 ? vol : 50) : 0);
+            // The value is clamped to 0-50 and kept for the offset overload. For example, 70
+            // becomes 50 and -5 becomes 0.
+            volume = vol >= 0 ? (vol <= 50 ? vol : 50) : 0;
+            DUCP_HOST_SYS_SetVol(volume);
 
         }
 
