@@ -18,7 +18,7 @@ namespace S7.Net
 
     public class Plc
     {
-        public const int Port = 102;
+        private const int Port = 102;
 
         private readonly string ip;
         private TcpClient client;
