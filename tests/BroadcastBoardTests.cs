@@ -108,6 +108,9 @@ namespace Tests
             broadcastBoard.VolumeControl(-15, out int volume);
             Assert.Equal(35, volume);
             Assert.Equal("volume 35", board.Next());
+            broadcastBoard.VolumeControl(20, out volume);
+            Assert.Equal(50, volume);
+            Assert.Equal("volume 50", board.Next());
         }
 
         [Fact]

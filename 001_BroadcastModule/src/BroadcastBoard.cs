@@ -182,9 +182,9 @@ namespace BroadcastModule
             // passes that reply back into the driver through MB_STK_In and returns its result.
             sbyte r = 0;
             bool received = false;
-            // Both buffers are fixed at 256 bytes, so a Size above 256 throws
+            // The send buffer is fixed at 256 bytes, so a Size above 256 throws
             // IndexOutOfRangeException in the copy loop.
-            byte[] t_data = new byte[256],RxBuff=new byte[256];
+            byte[] t_data = new byte[256],RxBuff=new byte[0];
             for (int i = 0; i < Size; i++)
             {
                 t_data[i] = Data[i];
@@ -198,8 +198,7 @@ namespace BroadcastModule
                 {
                    
                     // RxBuff is replaced by the received datagram, so its length is the reply
-                    // length. If the receive throws, it stays the 256-byte zero buffer, and that
-                    // buffer is what reaches MB_STK_In.
+                    // length. If the receive throws, it stays empty, and MB_STK_In gets no bytes.
                     RxBuff = DUCP_NetSocket.Receive(ref RPoint);
                 }
                 catch (Exception e)
@@ -300,7 +299,7 @@ namespace BroadcastModule
             {
                 // Backtick codes are device-side variables expanded when shown. Time and date get
                 // their own delay-mode argument (8 and 9) instead of the 2 used for plain text.
-                bytes = Encoding.Default.GetBytes("`H:`N:`S");
+                bytes = Encoding.Default.GetBytes("`H:`N:`S\0");
                 fixed (byte* ptr = bytes)
                 {
                     // FileID is clamped to 0-15 because the device keeps at most 16 files per
@@ -310,7 +309,7 @@ namespace BroadcastModule
             }
             else if (str.Equals("date"))
             {
-                bytes = Encoding.Default.GetBytes("`M月`D日");
+                bytes = Encoding.Default.GetBytes("`M月`D日\0");
                 fixed (byte* ptr = bytes)
                 {
                     byte ret=DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 9, 255, 21, 1, 3, 255, 0);
@@ -318,7 +317,7 @@ namespace BroadcastModule
             }
             else
             {
-                bytes = Encoding.Default.GetBytes(str);
+                bytes = Encoding.Default.GetBytes(str + "\0");
                 fixed (byte* ptr = bytes)
                 {
                     byte ret =DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 2, 255, 21, 1, 3, 255, 0);
@@ -362,7 +361,7 @@ namespace BroadcastModule
         {
             try
             {
-                byte[] bytes = Encoding.Default.GetBytes(str);
+                byte[] bytes = Encoding.Default.GetBytes(str + "\0");
                 fixed (byte* ptr = bytes)
                 {
                     // Any speech already playing is stopped first, so the new text replaces it
@@ -390,7 +389,7 @@ namespace BroadcastModule
             // Only windows 0-3, the ones Refresh creates, are touched. Other IDs are silently
             // ignored.
             if(winID>=0&&winID<4)
-            for (int i = (startIndex >= 0 ? startIndex : 0); i < (endIndex >= 15 ? 15 : endIndex); i++)
+            for (int i = (startIndex >= 0 ? startIndex : 0); i < (endIndex >= 16 ? 16 : endIndex); i++)
             {
                 DUCP_HOST_TWIN_DelFile(winID, i);
             }
@@ -474,10 +473,9 @@ namespace BroadcastModule
         /// <param name="vol"></param>
         public void VolumeControl(int offset, out int vol)
         {
-            // Unlike the single-argument overload, the offset version has no 0-50 clamp, and the
-            // stored volume can drift outside that range.
-            volume += offset;
-            DUCP_HOST_SYS_SetVol(volume);
+            // The offset counts from the stored volume and the result is clamped to 0-50 like the
+            // single-argument overload.
+            VolumeControl(volume + offset);
             vol = volume;
         }
 
@@ -530,7 +528,7 @@ namespace BroadcastModule
                         
                         byte[] _data=ipaddress.GetAddressBytes();
                         // An IPv6 address yields 16 bytes and overflows the 12-byte frame. The
-                        // exception is caught below, and the port update then still runs.
+                        // exception is caught below, and the port is then left as it is.
                         _data.CopyTo(senddata, 6);
 
                         byte[] crccache = new byte[10];
@@ -550,6 +548,7 @@ namespace BroadcastModule
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex.Message);
+                        return;
                     }
                     // The port change goes to the device, but this object keeps the old IP and
                     // port endpoints for later traffic.
