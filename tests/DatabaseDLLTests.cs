@@ -80,6 +80,15 @@ namespace Tests
             string a = Garage.NewName(), b = Garage.NewName();
             operation.Insert(Garage.Inserts(a, b));
             Assert.Equal(new[] { a, b }, Names("name in ('" + a + "','" + b + "')"));
+
+            // The open reader keeps its connection: the pool's only other user gets another one.
+            operation.DBClose();
+            operation.InitConnPooling(1);
+            using (var reader = operation.Query("select name from garage where name = '" + a + "'"))
+            {
+                Assert.True(operation.Insert(Garage.Inserts(Garage.NewName())));
+                Assert.True(reader.Read());
+            }
         }
 
         [Fact]

@@ -6,6 +6,8 @@ namespace DatabaseDLL
         //事务中存储多个sql
         public System.Collections.Generic.List<string> strs { get; set; }
         public Connection conn { get; set; }
+        //存储过程参数
+        public System.Collections.Generic.Dictionary<string, string> args { get; set; }
 
 
         public AbstractCommand()
@@ -42,7 +44,7 @@ namespace DatabaseDLL
             MySql.Data.MySqlClient.MySqlCommand cmd = null;
             try
             {
-                cmd = new MySql.Data.MySqlClient.MySqlCommand(sql, this.conn.mySqlConnection);
+                cmd = new MySql.Data.MySqlClient.MySqlCommand(sql, mySqlConnection);
                 return cmd;
             }
             catch (System.Exception e)

@@ -58,7 +58,7 @@ namespace DatabaseDLL
 
         public static bool CheckConnection(Connection conn, string connectionString)
         {
-            bool flag = true;
+            bool flag = false;
             try
             {
                 string countsql = "select count(*) from garage";
@@ -105,8 +105,8 @@ namespace DatabaseDLL
                 {
 
                     conn = GetConnection(1000);
-                    CheckConnection(conn, connectionString);
-                    ReleaseConnection(conn);
+                    if (CheckConnection(conn, connectionString))
+                    { ReleaseConnection(conn); }
 
                 }
             }
@@ -122,8 +122,9 @@ namespace DatabaseDLL
         {
             while (bq.Count() > 0)
             {
-                Connection conn = (Connection)bq.Dequeue();
-                conn.Close();
+                Connection conn = GetConnection(0);
+                if (conn != null)
+                { conn.Close(); }
             }
             Console.WriteLine("所有连接成功关闭！");
         }

@@ -114,7 +114,8 @@ namespace DatabaseDLL
                     object o = dba.GetResult();
 
                     myRead = (MySqlDataReader)o;
-                    ConnectionPoolManager.ReleaseConnection(conn);
+                    //连接随读取器关闭，连接池补充一个连接
+                    ConnectionPoolManager.AddConnToPooling(1, connectionString);
                 }
                 catch (Exception e)
                 {

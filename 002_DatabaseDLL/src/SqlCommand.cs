@@ -77,6 +77,7 @@ namespace DatabaseDLL
         public Connection conn { get; set; }
         public CommandTypes commType { get; set; }
         public System.Collections.Generic.List<string> strs { get; set; }
+        public System.Collections.Generic.Dictionary<string, string> args { get; set; }
 
 
         public DBAccess()
@@ -107,6 +108,7 @@ namespace DatabaseDLL
             this.sql = sql;
             this.conn = conn;
             this.commType = commType;
+            this.args = args;
         }
         public object GetResult()
         {
@@ -118,11 +120,12 @@ namespace DatabaseDLL
 
                 abCommand.sql = sql;
                 abCommand.conn = conn;
+                abCommand.args = args;
                 result = (object)abCommand.ExecuteSqlCommand();
 
 
             }
-            catch (Exception e) { Console.WriteLine(e.Message); }
+            catch (Exception e) { Console.WriteLine(e.Message); throw; }
             return result;
         }
 
@@ -141,7 +144,13 @@ namespace DatabaseDLL
 
             }
             catch (Exception e)
-            { Console.WriteLine(e.Message); }
+            {
+                Console.WriteLine(e.Message);
+                //连接已断开时由调用者释放连接
+                if (conn.mySqlConnection.State != System.Data.ConnectionState.Open)
+                { throw; }
+                result = new TransactionResult();
+            }
 
             return result;
         }
@@ -157,14 +166,14 @@ namespace DatabaseDLL
             object o = null;
             try
             {
-                myReader = CreateCommand(sql, conn.mySqlConnection).ExecuteReader();
+                myReader = CreateCommand(sql, conn.mySqlConnection).ExecuteReader(System.Data.CommandBehavior.CloseConnection);
                 o = (object)myReader;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
                 Console.WriteLine("ExecuteReader执行异常");
-
+                throw;
             }
             return o;
 
@@ -215,6 +224,7 @@ namespace DatabaseDLL
                 {
                     conn.Dispose();
                 }
+                throw;
             }
             return result;
         }
@@ -229,6 +239,11 @@ namespace DatabaseDLL
             Object result = null;
             MySqlCommand cmd = CreateCommand(sql, conn.mySqlConnection);
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
+            if (args != null)
+            {
+                foreach (var arg in args)
+                { cmd.Parameters.AddWithValue(arg.Key, arg.Value); }
+            }
             result = (Object)cmd.ExecuteReader();
             return result;
         }
