@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using db;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace Tests
@@ -32,8 +35,17 @@ namespace Tests
         public void CheckConnPoolingTestsEachConnectionAndTopsUpBelowMin()
         {
             operation.InitConnPooling(1);
+            // The server drops the pooled connection: the check replaces it.
+            using (var other = new MySqlConnection(Garage.ConnectionString))
+            {
+                other.Open();
+                var kill = new MySqlCommand("kill @id", other);
+                kill.Parameters.AddWithValue("@id", operation.Query("select connection_id()")[0]);
+                kill.ExecuteNonQuery();
+            }
             operation.CheckConnPooling(2, 5);
             Assert.Equal(4, PoolSize());
+            Assert.NotNull(operation.Query("select 1"));
             operation.CheckConnPooling(2, 5);
             Assert.Equal(4, PoolSize());
         }
@@ -73,16 +85,26 @@ namespace Tests
             Assert.Equal(2, row.Length);
             Assert.Equal(a, row[0]);
             Assert.Null(operation.Query("select name from garage where name = 'none'"));
+            Assert.Throws<MySqlException>(() => operation.Query("select name from no_such_table"));
         }
 
         [Fact]
-        public void DisplayFillsATableWithAllRows()
+        public async Task DisplayFillsATableWithAllRows()
         {
             string a = Garage.NewName(), b = Garage.NewName();
             operation.Insert(Garage.Inserts(a, b));
             var table = new DataTable();
             operation.Display("select name from garage where name in ('" + a + "','" + b + "') order by id").Fill(table);
             Assert.Equal(new[] { a, b }, table.Rows.Cast<DataRow>().Select(row => (string)row["name"]));
+
+            // While a slow fill runs, the pool's only other user gets a connection of its own.
+            operation.DBClose();
+            operation.InitConnPooling(1);
+            MySqlDataAdapter slow = operation.Display("select sleep(1)");
+            Task fill = Task.Run(() => slow.Fill(new DataTable()));
+            Thread.Sleep(300);
+            Assert.True(operation.Insert(Garage.Inserts(Garage.NewName())));
+            await fill;
         }
 
         [Fact]

@@ -21,6 +21,10 @@ namespace db
         /// </summary>
         public Connection conn {get;set;}
         /// <summary>
+        /// 存储过程的参数
+        /// </summary>
+        public Dictionary<string,string> args {get;set;}
+        /// <summary>
         /// 抽象类的构造方法
         /// </summary>
         public AbstractCommand()
@@ -71,9 +75,7 @@ namespace db
             MySqlCommand command = null;
             try
             {
-                // The sql argument is used, but the mySqlConnection argument is not; the command
-                // is always bound to this.conn's connection.
-                command = new MySqlCommand(sql, this.conn.mySqlConnection);
+                command = new MySqlCommand(sql, mySqlConnection);
             }
             catch (System.Exception e)
             {

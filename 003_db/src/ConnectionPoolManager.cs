@@ -123,7 +123,7 @@ namespace db
         /// <returns>连接是否可用</returns>
         public static Boolean CheckConnection(Connection conn, string connectionString, BlockingQueue bq)
         {
-            Boolean flag = true;
+            Boolean flag = false;
             try
             {
                 // This probe query needs a garage table; if the table is missing, every check
@@ -148,8 +148,7 @@ namespace db
                 { 
                     conn.Dispose();
                 }
-                // A replacement is added here, but the caller still puts the disposed connection
-                // back too. The pool can then hold dead entries.
+                // A replacement is added here, and the caller leaves the disposed connection out.
                 AddConnToPooling(1,connectionString, bq);//重新往队列中添加一个正常的连接         
                System.Console.WriteLine("连接检测失败，重新添加一个连接入队");
                 flag = false;
@@ -176,11 +175,12 @@ namespace db
             }      
             for (int i = 0; i < connCount; i++) 
             {                          
-                // If this times out, conn is null, CheckConnection skips it, and the null is still
-                // enqueued by the next line.
+                // If this times out, conn is null and fails the check, so no null is enqueued.
                 conn = GetConnection(1000, bq);      //出队列             
-                CheckConnection(conn, connectionString, bq);  //检测连接的可用性
-                ReleaseConnection(conn, bq);        //释放连接回到队列， 如果连接失败还会再次创建一个连接放到队列中
+                if (CheckConnection(conn, connectionString, bq))  //检测连接的可用性
+                {
+                    ReleaseConnection(conn, bq);        //释放连接回到队列， 如果连接失败已另创建一个连接放到队列中
+                }
 
             }            
             if (bq.Count() < min)
@@ -199,9 +199,9 @@ namespace db
         {
             while (bq.Count() > 0)
             {
-                Connection conn = (Connection)bq.Dequeue();
+                Connection conn = GetConnection(0, bq);
                 // Closes without disposing; each connection's Dispose is never called here.
-                conn.Close();  
+                if (conn != null) conn.Close();  
             }
             System.Console.WriteLine("所有连接成功关闭！");
         }

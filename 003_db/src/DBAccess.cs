@@ -27,6 +27,11 @@ namespace db
         public List<string> strs { get; set; }
 
         /// <summary>
+        /// 存储过程的参数
+        /// </summary>
+        public Dictionary<string,string> args { get; set; }
+
+        /// <summary>
         /// 构造方法
         /// </summary>
         public DBAccess() //构造方法
@@ -73,6 +78,7 @@ namespace db
             this.sql = sql;
             this.conn = conn;
             this.commType = commType;                     
+            this.args = args;
         }
 
         /// <summary>
@@ -89,13 +95,14 @@ namespace db
                 AbstractCommand command= SimpleCommandFactory.CreateCommandAndExcute(this.commType);
                 command.sql = this.sql;
                 command.conn = this.conn;
-                // Because exceptions are logged and swallowed here, a null result can mean a
-                // failure, no rows, or a SQL NULL.
+                command.args = this.args;
+                // Exceptions that reach here are logged and passed on to the caller.
                 result = command.ExecuteSqlCommand();
             }
             catch (System.Exception e)
             {
                 System.Console.WriteLine(e.Message);
+                throw;
             }
             return result;            
         }
@@ -114,13 +121,16 @@ namespace db
                 command.strs = strs;
                 command.conn = conn;
                 command.sql = sql;
-                // TransactionCommand rethrows on failure, and that is caught here, so a failed
-                // transaction returns null instead of a result with flag false.
+                // TransactionCommand rethrows on failure, and that is caught here: a failed
+                // transaction on a live connection returns a result with flag false.
                 result =  (TransactionResult)command.ExecuteSqlCommand();             
             }
             catch (System.Exception e)
             {
                 System.Console.WriteLine(e.Message);    
+                // A broken connection passes the exception on, so the caller replaces it.
+                if (conn.mySqlConnection.State != System.Data.ConnectionState.Open) throw;
+                result = new TransactionResult();
             }
             return result;
         }

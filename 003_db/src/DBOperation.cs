@@ -111,8 +111,8 @@ namespace db
                     {
                         DBAccess dba = new DBAccess(null, conn, CommandTypes.TRANSACTIONCOMMAND);
                         TransactionResult queryResult = dba.DealTransaction(strs);
-                        // A failed transaction returns null from DealTransaction, so this throws.
-                        // The catch then disposes the connection and adds a new one.
+                        // A failed transaction gives flag false and keeps its live connection. A
+                        // broken connection throws, and the catch disposes it and adds a new one.
                         result = queryResult.flag;
                         ConnectionPoolManager.ReleaseConnection(conn, this.manager.bq);
                     }
@@ -241,7 +241,8 @@ namespace db
                         {
                             ConnectionPoolManager.AddConnToPooling(1, this.connectionString, this.manager.bq);
                         }
-
+                        // A failed query reaches the caller, unlike no rows, which give null.
+                        throw;
                     }
                     return result;
                 }
@@ -271,9 +272,10 @@ namespace db
                     {
                         MySqlCommand command = new MySqlCommand(sql, conn.mySqlConnection); //执行查询语句
                         dataAdapter = new MySqlDataAdapter(command);  
-                        // The connection goes back to the pool while the adapter still uses it, so
-                        // a later Fill can share it with another caller.
-                        ConnectionPoolManager.ReleaseConnection(conn, this.manager.bq);
+                        // The adapter keeps the connection, closed until each Fill opens it, and the
+                        // pool gets a new one, so no other caller shares it.
+                        conn.Close();
+                        ConnectionPoolManager.AddConnToPooling(1, this.connectionString, this.manager.bq);
                     }
                     catch (Exception e)
                     {

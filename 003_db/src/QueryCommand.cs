@@ -25,7 +25,7 @@ namespace db
             {
                 System.Console.WriteLine(e.Message);
                 System.Console.WriteLine("ExecuteReader执行异常");
-
+                throw;
             }
             return result;
         }

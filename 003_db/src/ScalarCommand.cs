@@ -22,10 +22,11 @@ namespace db
 
                 if (conn != null)
                 {
-                    // The connection is disposed but not removed from the pool here, so a caller
-                    // still holding it will see a closed connection.
+                    // The connection is disposed but not removed from the pool here; the exception
+                    // tells the caller to leave it out.
                     conn.Dispose();//发生异常释放该连接
                 }
+                throw;
 
             }
             return result;

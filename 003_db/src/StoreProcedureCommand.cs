@@ -15,6 +15,10 @@ namespace db
             object result = null;
             MySqlCommand command = CreateCommand(this.sql, this.conn.mySqlConnection);
             command.CommandType = System.Data.CommandType.StoredProcedure;
+            if (this.args != null)
+            {
+                foreach (var arg in this.args) command.Parameters.AddWithValue(arg.Key, arg.Value);
+            }
 
             // There is no try/catch here, unlike the other commands, so failures reach the caller
             // as exceptions.
