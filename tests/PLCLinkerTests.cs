@@ -118,6 +118,13 @@ namespace Tests
             Assert.Equal((1, 3, 100001, 200002, 300003, 400004, 123456),
                 (read.btnStatus, read.cmd, read.licenseCodeA, read.licenseCodeB, read.licenseCodeC, read.licenseCodeD, read.receiptNum));
             Assert.Equal(0, read.paymentStatus);
+
+            // A PLC that stops answering takes none of the fields.
+            fixture.Plc.Dispose();
+            Assert.False(linker.WriteToPLC(terminal, PLCDataType.terminal));
+            fixture.Start();
+            linker.PLCDisconnect();
+            Assert.True(linker.PLCConnect());
         }
 
         [Fact]
@@ -149,8 +156,8 @@ namespace Tests
         public void TestLoopRewritesTerminalBlock27()
         {
             var block27 = new PLCLinker(CpuType.S71200, "127.0.0.1", 0, 1, 27, 21, 22, 1, 1);
-            // test() never returns; it ends only when the PLC stops answering.
-            new Thread(() => { try { block27.test(); } catch (AggregateException) { } }) { IsBackground = true }.Start();
+            // test() never returns, not even while the PLC stops answering.
+            new Thread(() => block27.test()) { IsBackground = true }.Start();
             TerminalStru read = default;
             for (int i = 0; i < 20 && read.terminalStatus == 0; i++)
             {

@@ -68,8 +68,8 @@ namespace PLCS7
             return isConnected;
         }
         /// <summary>
-        /// Closes the shared connection, which affects every instance; isConnected is not reset
-        /// here.
+        /// Closes the shared connection, which affects every instance; only this instance's
+        /// isConnected is reset here.
         /// </summary>
         public void PLCDisconnect()
         {
@@ -77,6 +77,7 @@ namespace PLCS7
             {
                 plc.Close();
             }
+            isConnected = false;
         }
     }
 }

@@ -231,7 +231,8 @@ namespace PLCS7
                 {
 
                     TerminalStru data = new TerminalStru();
-                    data = (TerminalStru)this.ReadStruFromPLC(data, 27);
+                    // A failed read keeps the last values, so the loop goes on.
+                    data = (TerminalStru)(this.ReadStruFromPLC(data, 27) ?? data);
                     Console.WriteLine(data.ToString());
                     Thread.Sleep(200);
                     data.terminalStatus = (short)rnd.Next(1, 6);
@@ -328,8 +329,8 @@ namespace PLCS7
             catch(Exception e)
             {
                 Console.WriteLine(e.Message);
+                return ErrorCode.WriteData;
             }
-            // An exception is only logged and still ends in NoError.
             return ErrorCode.NoError;
         } //返回NoError就表示写入成功
 
@@ -491,6 +492,7 @@ namespace PLCS7
 
             isConnected = plc.IsConnected;
             ErrorCode er;
+            bool written = true;
             if (abstractPLCMsg == null)
             {
                 return false;
@@ -516,26 +518,25 @@ namespace PLCS7
                         //支付状态
                         if (data.paymentStatus !=  -1)
                         {
-                            // Single field writes ignore the returned error code, so this branch
-                            // returns true even if a write fails.
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 28 + offset, BitConverter.GetBytes(BytesRevert(data.paymentStatus)));
+                            // Every field is tried, and a failed one makes the result false.
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 28 + offset, BitConverter.GetBytes(BytesRevert(data.paymentStatus))) == ErrorCode.NoError;
                         }
 
                         //号牌验证；这里将号牌验证结果发给终端机
                         if (data.licVerification != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 30 + offset, BitConverter.GetBytes(BytesRevert(data.licVerification)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 30 + offset, BitConverter.GetBytes(BytesRevert(data.licVerification))) == ErrorCode.NoError;
                         }
                         //用户费用，中央控制器发给终端机
                         if(data.parkingFee != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 32 + offset, BitConverter.GetBytes(BytesRevert(data.parkingFee)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 32 + offset, BitConverter.GetBytes(BytesRevert(data.parkingFee))) == ErrorCode.NoError;
 
                         }
                         //用户类型，中央控制器发给终端机
                         if(data.userType != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 34 + offset, BitConverter.GetBytes(BytesRevert(data.userType)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 34 + offset, BitConverter.GetBytes(BytesRevert(data.userType))) == ErrorCode.NoError;
 
                         }
                     }
@@ -545,39 +546,42 @@ namespace PLCS7
                         //按钮状态
                         if (data.btnStatus != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 4 + offset, BitConverter.GetBytes(BytesRevert(data.btnStatus)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 4 + offset, BitConverter.GetBytes(BytesRevert(data.btnStatus))) == ErrorCode.NoError;
                         }
                         //终端指令
                         if (data.cmd != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 6 + offset, BitConverter.GetBytes(BytesRevert(data.cmd)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 6 + offset, BitConverter.GetBytes(BytesRevert(data.cmd))) == ErrorCode.NoError;
                         }
                         //用户id
                         if (data.licenseCodeA != -1)
                         {
                             // The licence codes are four-byte values at 8, 12, 16 and 20, so they
                             // use the Int32 BytesRevert.
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 8 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeA)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 8 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeA))) == ErrorCode.NoError;
                         }
                         if (data.licenseCodeB != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 12 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeB)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 12 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeB))) == ErrorCode.NoError;
                         }
                         if (data.licenseCodeC != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 16 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeC)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 16 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeC))) == ErrorCode.NoError;
                         }
                         if (data.licenseCodeD != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 20 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeD)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 20 + offset, BitConverter.GetBytes(BytesRevert(data.licenseCodeD))) == ErrorCode.NoError;
                         }
                         //凭证号
                         if (data.receiptNum != -1)
                         {
-                            plc.WriteBytes(DataType.DataBlock, this.terminalDB, 24 + offset, BitConverter.GetBytes(BytesRevert(data.receiptNum)));
+                            written &= plc.WriteBytes(DataType.DataBlock, this.terminalDB, 24 + offset, BitConverter.GetBytes(BytesRevert(data.receiptNum))) == ErrorCode.NoError;
                         }
                     }
-                    
+                    if (!written)
+                    {
+                        return false;
+                    }
                 }
                 else if (abstractPLCMsg.GetType().Equals(typeof(MainBlockStru)) && whoami.Equals(PLCDataType.central))
                 {
