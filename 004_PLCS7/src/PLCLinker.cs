@@ -231,7 +231,7 @@ namespace PLCS7
                 {
 
                     TerminalStru data = new TerminalStru();
-                    // A failed read keeps the last values, so the loop goes on.
+                    // A failed read leaves data at its defaults, and the loop goes on.
                     data = (TerminalStru)(this.ReadStruFromPLC(data, 27) ?? data);
                     Console.WriteLine(data.ToString());
                     Thread.Sleep(200);
