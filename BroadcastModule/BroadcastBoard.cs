@@ -304,7 +304,7 @@ namespace BroadcastModule
                 {
                     // FileID is clamped to 0-15 because the device keeps at most 16 files per
                     // window. For example, index 20 stores to file 15 and -3 stores to file 0.
-                    byte ret = DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 8, 255, 21, 1, 3, 255, 0);
+                    DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 8, 255, 21, 1, 3, 255, 0);
                 }
             }
             else if (str.Equals("date"))
@@ -312,7 +312,7 @@ namespace BroadcastModule
                 bytes = Encoding.Default.GetBytes("`M月`D日\0");
                 fixed (byte* ptr = bytes)
                 {
-                    byte ret=DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 9, 255, 21, 1, 3, 255, 0);
+                    DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 9, 255, 21, 1, 3, 255, 0);
                 }
             }
             else
@@ -320,7 +320,7 @@ namespace BroadcastModule
                 bytes = Encoding.Default.GetBytes(str + "\0");
                 fixed (byte* ptr = bytes)
                 {
-                    byte ret =DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 2, 255, 21, 1, 3, 255, 0);
+                    DUCP_HOST_TWIN_DownTextFile(winID, (index >= 0 ? (index <= 15 ? index : 15) : 0), ptr, 21, 1, 2, 255, 21, 1, 3, 255, 0);
                 }
             }
         }
@@ -446,7 +446,7 @@ namespace BroadcastModule
         {
             DateTime now = DateTime.Now;
             // DayOfWeek is cast directly, so Sunday is sent as 0 and Saturday as 6.
-            DUCP_HOST_SYS_UpdateTime((Int16)now.Year, (byte)now.Month, (byte)now.Day, (byte)(int)now.DayOfWeek, (byte)now.Hour, (byte)now.Minute, (byte)now.Second);
+            DUCP_HOST_SYS_UpdateTime((Int16)now.Year, (byte)now.Month, (byte)now.Day, (byte)now.DayOfWeek, (byte)now.Hour, (byte)now.Minute, (byte)now.Second);
         }
 
 

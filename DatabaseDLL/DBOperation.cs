@@ -17,9 +17,7 @@ namespace DatabaseDLL
         }
         public bool InitConnPooling(int max)
         {
-            bool flag = false;
-            flag = ConnectionPoolManager.InitConnPooling(max, connectionString);
-            return flag;
+            return ConnectionPoolManager.InitConnPooling(max, connectionString);
         }
         private Connection CreateConnAndGetValidConn()
         {
@@ -111,9 +109,7 @@ namespace DatabaseDLL
 
                     DBAccess dba = new DBAccess(sql, conn, CommandTypes.QUERYCOMMAND);
 
-                    object o = dba.GetResult();
-
-                    myRead = (MySqlDataReader)o;
+                    myRead = (MySqlDataReader)dba.GetResult();
                     //连接随读取器关闭，连接池补充一个连接
                     ConnectionPoolManager.AddConnToPooling(1, connectionString);
                 }

@@ -30,7 +30,7 @@ namespace DatabaseDLL
             object o = null;
             try
             {
-                o = (object)bQueue.Take();
+                o = bQueue.Take();
             }
             catch (ObjectDisposedException ode) { Console.WriteLine(ode.Message + "对象已被释放"); }
             catch (InvalidOperationException ioe) { Console.WriteLine(ioe.Message + "队列为空，无法获取"); }
@@ -121,7 +121,7 @@ namespace DatabaseDLL
                 abCommand.sql = sql;
                 abCommand.conn = conn;
                 abCommand.args = args;
-                result = (object)abCommand.ExecuteSqlCommand();
+                result = abCommand.ExecuteSqlCommand();
 
 
             }
@@ -167,7 +167,7 @@ namespace DatabaseDLL
             try
             {
                 myReader = CreateCommand(sql, conn.mySqlConnection).ExecuteReader(System.Data.CommandBehavior.CloseConnection);
-                o = (object)myReader;
+                o = myReader;
             }
             catch (Exception e)
             {
@@ -191,7 +191,7 @@ namespace DatabaseDLL
             try
             {
                 MySqlCommand cmd = CreateCommand(sql, conn.mySqlConnection);
-                result = (Object)cmd.ExecuteNonQuery();
+                result = cmd.ExecuteNonQuery();
 
             }
             catch (Exception e)
@@ -213,7 +213,7 @@ namespace DatabaseDLL
             try
             {
                 MySqlCommand cmd = CreateCommand(sql, conn.mySqlConnection);
-                result = (Object)cmd.ExecuteScalar();
+                result = cmd.ExecuteScalar();
 
             }
             catch (Exception e)
@@ -244,7 +244,7 @@ namespace DatabaseDLL
                 foreach (var arg in args)
                 { cmd.Parameters.AddWithValue(arg.Key, arg.Value); }
             }
-            result = (Object)cmd.ExecuteReader();
+            result = cmd.ExecuteReader();
             return result;
         }
     }

@@ -136,7 +136,7 @@ namespace db
                         
                     if (queryresult != null)
                     {
-                        int num = Convert.ToInt32(queryresult);
+                        Convert.ToInt32(queryresult);
                         flag = true;
                         System.Console.WriteLine("连接测试正常");
                     }

@@ -208,8 +208,7 @@ namespace db
                     try
                     {
                         DBAccess dba = new DBAccess(sql, conn, CommandTypes.QUERYCOMMAND);
-                        object objresutl = dba.GetResult();
-                        queryResult = (MySqlDataReader)objresutl;
+                        queryResult = (MySqlDataReader)dba.GetResult();
                         // Only the first row is returned. With no rows, the result stays null.
                         if (queryResult.Read())
                         {
