@@ -346,10 +346,10 @@ namespace BroadcastModule
         /// 区分第几个
         /// </summary>
         /// <param name="winID"></param>
-        /// <param name="fieldID"></param>
-        private void DispDownStr(int winID, int fieldID)
+        /// <param name="fileID"></param>
+        private void DispDownStr(int winID, int fileID)
         {
-            DUCP_HOST_TWIN_DisFile(winID, fieldID);
+            DUCP_HOST_TWIN_DisFile(winID, fileID);
         }
 
         #region tts
@@ -526,10 +526,10 @@ namespace BroadcastModule
                         // trailing bytes written here are overwritten.
                         byte[] senddata = { 0, 0x64, 0xFF, 0xFF, 0x08, 0x04, 0, 0, 0, 0, 0xE6, 0x17 };
                         
-                        byte[] _data=ipaddress.GetAddressBytes();
+                        byte[] addressBytes=ipaddress.GetAddressBytes();
                         // An IPv6 address yields 16 bytes and overflows the 12-byte frame. The
                         // exception is caught below, and the port is then left as it is.
-                        _data.CopyTo(senddata, 6);
+                        addressBytes.CopyTo(senddata, 6);
 
                         byte[] crccache = new byte[10];
                         Array.Copy(senddata, crccache, 10);

@@ -11,7 +11,7 @@ namespace DatabaseDLL
 
     class SimpleCommandFactory
     {
-        public static AbstractCommand CreateCommandAndExcute(CommandTypes type)
+        public static AbstractCommand CreateCommand(CommandTypes type)
         {
             AbstractCommand abCommand = null;
             switch (type)

@@ -116,7 +116,7 @@ namespace DatabaseDLL
             Object result = null;
             try
             {
-                AbstractCommand abCommand = SimpleCommandFactory.CreateCommandAndExcute(commType);
+                AbstractCommand abCommand = SimpleCommandFactory.CreateCommand(commType);
 
                 abCommand.sql = sql;
                 abCommand.conn = conn;
@@ -136,7 +136,7 @@ namespace DatabaseDLL
             TransactionResult result = null;
             try
             {
-                TransactionCommand transactionCommand = (TransactionCommand)SimpleCommandFactory.CreateCommandAndExcute(commType);
+                TransactionCommand transactionCommand = (TransactionCommand)SimpleCommandFactory.CreateCommand(commType);
                 transactionCommand.strs = strs;
                 transactionCommand.conn = conn;
                 transactionCommand.sql = sql;

@@ -92,7 +92,7 @@ namespace db
             {
                 // An unknown enum value gives a null command; the resulting exception is caught
                 // below and null is returned.
-                AbstractCommand command= SimpleCommandFactory.CreateCommandAndExcute(this.commType);
+                AbstractCommand command= SimpleCommandFactory.CreateCommand(this.commType);
                 command.sql = this.sql;
                 command.conn = this.conn;
                 command.args = this.args;
@@ -117,7 +117,7 @@ namespace db
             TransactionResult result = null;
             try
             {
-                TransactionCommand command = (TransactionCommand)SimpleCommandFactory.CreateCommandAndExcute(this.commType);
+                TransactionCommand command = (TransactionCommand)SimpleCommandFactory.CreateCommand(this.commType);
                 command.strs = strs;
                 command.conn = conn;
                 command.sql = sql;

@@ -10,7 +10,7 @@ namespace db
         /// </summary>
         /// <param name="type">命令的类型</param>
         /// <returns>类型对应的命令对象</returns>
-        public static AbstractCommand CreateCommandAndExcute(CommandTypes type)
+        public static AbstractCommand CreateCommand(CommandTypes type)
         {
             AbstractCommand resultCommand = null;
             switch (type)

@@ -46,7 +46,7 @@ namespace db
         {        
             int lastId = 0;
             //执行事务
-            bool excuteSqlCommandresult = true;         
+            bool flag = true;         
             MySqlCommand command = null;
             MySqlTransaction myTrans = null;
             try
@@ -69,7 +69,7 @@ namespace db
                     lastId = Convert.ToInt32(command.LastInsertedId);                   
                 }          
                 myTrans.Commit();
-                excuteSqlCommandresult = true;
+                flag = true;
             }
             catch (System.Exception e)
             {
@@ -89,7 +89,7 @@ namespace db
                         System.Console.WriteLine(e1.Message+ "事务回滚失败");
                     }    
                 }
-                excuteSqlCommandresult = false;
+                flag = false;
                 System.Console.WriteLine(e.Message + "事务操作失败");
                 // The exception is rethrown, so a failed transaction never returns a result with
                 // flag false.
@@ -105,7 +105,7 @@ namespace db
             }
             TransactionResult transRet = new TransactionResult();
             transRet.result = lastId;
-            transRet.flag = excuteSqlCommandresult;
+            transRet.flag = flag;
             return transRet;
         }
         
