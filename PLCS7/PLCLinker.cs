@@ -602,7 +602,7 @@ namespace PLCS7
                     //车位信息发送到PLC,只发送2个字节（车位状态）
                     ParkingSpaceStru data = (ParkingSpaceStru)abstractPLCMsg;
                     //每个车位状态
-                    int offset = 24 * (data.parkingSpace - 1) + 18;
+                    int offset = 24 * (data.parkingSpace - 1) + parkingSpaceOffset;
                     // Space n's status is at 24 × (n - 1) + 18; for example space 3 is at 66.
                     // parkingSpace is not range-checked.
                     byte[] spaceStatusBytes = BitConverter.GetBytes(BytesRevert(data.spaceStatus));
